@@ -83,22 +83,18 @@ namespace UnityEngine.Events { public delegate void UnityAction(); }
 
 namespace UnityEngine.Video
 {
-    // Plays on awake, or on Play(), for the host-set length of its clip, then raises loopPointReached.
+    // Plays on awake (as the game's players are set to), or on Play(), for the host-set length of its clip, then
+    // raises loopPointReached.
     public class VideoPlayer : Behaviour
     {
         public string url;
-        public bool playOnAwake = true;
         public double length, time;
         public bool isPlaying;
         public event Action<VideoPlayer> loopPointReached;
 
         public void Play() => isPlaying = true;
 
-        void Awake()
-        {
-            if (playOnAwake)
-                Play();
-        }
+        void Awake() => Play();
 
         void Update()
         {
