@@ -46,7 +46,7 @@ namespace UnityEngine
         public void Play() => isPlaying = true;
     }
 
-    public enum TransparencySortMode { Default, Perspective, Orthographic, CustomAxis }
+    public enum TransparencySortMode { Default, CustomAxis }
 
     public enum RuntimePlatform { LinuxPlayer, WebGLPlayer }
 
