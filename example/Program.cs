@@ -1,7 +1,7 @@
 // The start: the host that Unity would be. It builds the game's scenes in code from the real classes, as the scene
 // files would, and plays them from standard input, one step a line: a number of frames, then the axes and buttons
-// held through them ("30 Horizontal=1", "1 Interact"); a line that starts with # is only echoed. After each step it
-// prints what a screen would show.
+// held through them ("30 Horizontal=1", "1 Interact"); a line that starts with # or is blank is only echoed.
+// After each step it prints what a screen would show.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,13 +16,14 @@ using Object = UnityEngine.Object;
 public static class Host
 {
     static InventoryItem notePrefab;
+    static readonly Material outline = new Material(); // one material for every interactable, as an asset would be
     static bool running;
 
     public static void Main()
     {
         Start("Intro");
         for (string line; running && (line = Console.ReadLine()) != null;)
-            Console.WriteLine(line.StartsWith('#') ? line : Step(line));
+            Console.WriteLine(string.IsNullOrWhiteSpace(line) || line.StartsWith('#') ? line : Step(line));
     }
 
     // Loads the game once (its prefab, scenes and load-time methods), then the named scene.
@@ -161,7 +162,7 @@ public static class Host
     static GameObject Interactable(string name, float x, float y)
     {
         var interactable = Thing(name, x, y);
-        interactable.AddComponent<SpriteRenderer>().sharedMaterial = new Material();
+        interactable.AddComponent<SpriteRenderer>().sharedMaterial = outline;
         interactable.AddComponent<BoxCollider2D>(); // its body; thrown notes that touch it are ignored from then on
         var trigger = interactable.AddComponent<BoxCollider2D>();
         trigger.isTrigger = true;

@@ -9,6 +9,10 @@ namespace UnityEngine
     {
         public int sortingOrder;
         public Material sharedMaterial;
+        Material instance;
+
+        // The renderer's own copy of its shared material, made at first use; from then on it is the shared one.
+        public Material material => sharedMaterial == null || sharedMaterial == instance ? sharedMaterial : (sharedMaterial = instance = new Material(sharedMaterial));
     }
 
     public class SpriteRenderer : Renderer
@@ -20,6 +24,8 @@ namespace UnityEngine
     public class Material
     {
         readonly Dictionary<string, int> ints = new Dictionary<string, int>();
+        public Material() { }
+        public Material(Material source) => ints = new Dictionary<string, int>(source.ints);
         public void SetInt(string name, int value) => ints[name] = value;
         public int GetInt(string name) => ints.GetValueOrDefault(name);
     }

@@ -106,6 +106,7 @@ public class GameTests
         Level("40 Horizontal=1");
         var material = Find<Renderer>("DoLock").sharedMaterial;
         Assert.Equal(1, material.GetInt("_OutlineEnabled"));
+        Assert.Equal(0, Find<Renderer>("ReLock").sharedMaterial.GetInt("_OutlineEnabled"));
         Host.Step("40 Horizontal=-1");
         Assert.Equal(0, material.GetInt("_OutlineEnabled"));
     }

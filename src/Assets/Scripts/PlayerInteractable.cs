@@ -33,7 +33,7 @@ public class PlayerInteractable : MonoBehaviour
         {
             if (currentRenderer.sharedMaterial != null)
             {
-                currentRenderer.sharedMaterial.SetInt("_OutlineEnabled", playerInRange ? 1 : 0);
+                currentRenderer.material.SetInt("_OutlineEnabled", playerInRange ? 1 : 0);
             }
         }
     }
