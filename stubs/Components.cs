@@ -12,7 +12,8 @@ namespace UnityEngine
         Material instance;
 
         // The renderer's own copy of its shared material, made at first use; from then on it is the shared one.
-        public Material material => sharedMaterial == null || sharedMaterial == instance ? sharedMaterial : (sharedMaterial = instance = new Material(sharedMaterial));
+        public Material material =>
+            sharedMaterial == instance ? instance : (sharedMaterial = instance = new Material(sharedMaterial));
     }
 
     public class SpriteRenderer : Renderer
