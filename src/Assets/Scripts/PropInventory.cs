@@ -13,9 +13,9 @@ public class PropInventory : MonoBehaviour
         {
             if (item.FollowsPlayer == true && item.isActiveAndEnabled)
             {
-                var speed = item.UpdateFollow(objectToFollow, false);
+                var distance = item.UpdateFollow(objectToFollow, false);
 
-                if(speed < 0.001)
+                if(distance < 0.001)
                 {
                     item.gameObject.SetActive(false);
                 }
