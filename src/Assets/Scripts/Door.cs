@@ -6,7 +6,7 @@ using UnityEngine;
 public class Door : MonoBehaviour
 {
     [SerializeField] private List<Lock> locks;
-    public System.Collections.Generic.IEnumerable<Lock> Locks => locks;
+    public IEnumerable<Lock> Locks => locks;
 
     private Animator m_myanimator;
 
