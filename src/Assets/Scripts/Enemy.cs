@@ -28,7 +28,7 @@ public class Enemy : MonoBehaviour
     public float chargeForce = 509f;
     public float chargeDuration = 2f;
     public float ChargeCooldown = 6f;
-    float chargeCooldown = 5f;
+    float chargeCooldownLeft = 5f;
     bool isInCharge = false;
     float chargeTimeLeft;
 
@@ -72,10 +72,10 @@ public class Enemy : MonoBehaviour
         {
             movement = lastKnownPlayerPosition - rb.position;
 
-            chargeCooldown -= Time.deltaTime;
-            if (chargeCooldown < 0)
+            chargeCooldownLeft -= Time.deltaTime;
+            if (chargeCooldownLeft < 0)
             {
-                chargeCooldown = ChargeCooldown + chargeDuration;
+                chargeCooldownLeft = ChargeCooldown + chargeDuration;
                 chargeTimeLeft = chargeDuration;
                 isInCharge = true;
                 rb.AddForce(movement.normalized * chargeForce);
